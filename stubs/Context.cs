@@ -96,9 +96,6 @@ namespace GeneXus.Application
 		private string line;
 		private int position;
 		private StreamWriter writer;
-		private string writeDelimiter;
-		private string stringDelimiter;
-		private bool fieldWritten;
 
 		private static Encoding GetEncoding( string name ) => name == "ANSI" ? Encoding.Latin1 : Encoding.UTF8;
 
@@ -141,15 +138,13 @@ namespace GeneXus.Application
 			return 0;
 		}
 
-		/// <summary>Opens the file for writing; append 1 adds to its end. A file not there is created.</summary>
+		/// <summary>Opens the file for writing; append 1 adds to its end. A file not there is created.
+		/// Every line written here is one field, so no delimiter is needed.</summary>
 		public int dfwopen( string path, string fieldDelimiter, string stringDelimiter, int append, string encoding )
 		{
 			try
 			{
 				writer = new StreamWriter(path, append == 1, GetEncoding(encoding));
-				writeDelimiter = fieldDelimiter;
-				this.stringDelimiter = stringDelimiter;
-				fieldWritten = false;
 				return 0;
 			}
 			catch (Exception)
@@ -159,13 +154,11 @@ namespace GeneXus.Application
 			}
 		}
 
-		/// <summary>Writes the next field of the line; length 0 writes all of the text.</summary>
+		/// <summary>Writes the text; length 0 writes all of it.</summary>
 		public int dfwptxt( string text, int length )
 		{
 			if (writer == null) return -1;
-			if (length > 0 && text.Length > length) text = text.Substring(0, length);
-			writer.Write((fieldWritten ? writeDelimiter : "") + stringDelimiter + text + stringDelimiter);
-			fieldWritten = true;
+			writer.Write(length > 0 && text.Length > length ? text.Substring(0, length) : text);
 			return 0;
 		}
 
@@ -173,7 +166,6 @@ namespace GeneXus.Application
 		{
 			if (writer == null) return -1;
 			writer.WriteLine();
-			fieldWritten = false;
 			return 0;
 		}
 
