@@ -137,10 +137,8 @@ namespace GeneXus.Programs
 		{
 			// The count includes this process itself, so a value above 1 means another copy is
 			// already running.
-			GXt_int1 = AV15estacorriendo;
 			GXt_char2 = "aProcesadorTareas";
-			new verificasiestaenejecucion(context ).execute( ref  GXt_char2, out  GXt_int1) ;
-			AV15estacorriendo = GXt_int1;
+			new verificasiestaenejecucion(context ).execute( ref  GXt_char2, out  AV15estacorriendo) ;
 			if ( AV15estacorriendo > 1 )
 			{
 				GX_msglist.addItem("Esta corriendo ya en memoria");
@@ -177,8 +175,7 @@ namespace GeneXus.Programs
 				{
 					// The whole line is read as one text of up to 250 characters, and its quotes
 					// are then removed. Each line has the form "when;what".
-					GXt_int1 = ((short)(context.FileIOInstance.dfrgtxt(out  AV27Reg, 250)));
-					AV21ii = GXt_int1;
+					AV21ii = ((short)(context.FileIOInstance.dfrgtxt(out  AV27Reg, 250)));
 					AV27Reg = StringUtil.StringReplace( AV27Reg, "\"", "");
 					S1146( ) ;
 					if (returnInSub) 
@@ -208,9 +205,8 @@ namespace GeneXus.Programs
 				// value with "LogTAREAS.txt" appended, so LOGS must end with a folder separator.
 				if ( StringUtil.StrCmp(StringUtil.Trim( new prcgetparm(context).executeUdp( "GENERAR_LOG")), "1") == 0 )
 				{
-					GXt_char2 = AV9archivo;
-					new prcgetparm(context ).execute(  "LOGS", out  GXt_char2) ;
-					AV9archivo = StringUtil.Trim( GXt_char2) + "LogTAREAS.txt";
+					new prcgetparm(context ).execute(  "LOGS", out  AV9archivo) ;
+					AV9archivo = StringUtil.Trim( AV9archivo) + "LogTAREAS.txt";
 					AV28ret = ((short)(context.FileIOInstance.dfwopen(AV9archivo, "", "", 1, "ANSI")));
 					AV31TextAux = context.localUtil.TToC( DateTimeUtil.Now( context), 10, 8, 0, 3, "/", ":", " ") + "- " + StringUtil.Trim( AV37Pgmdesc) + ": " + StringUtil.Chr( 9) + " Finalizo Pasada: ";
 					AV28ret = ((short)(context.FileIOInstance.dfwptxt(AV31TextAux, 0)));
@@ -231,10 +227,10 @@ namespace GeneXus.Programs
 			AV23largo = (short)(StringUtil.Len( AV27Reg));
 			AV22iii = (short)(StringUtil.StringSearch( AV27Reg, ";", 1));
 			AV33zz = (short)(AV22iii-1);
-			AV11cuando = StringUtil.Substring( AV27Reg, 1, (int)(AV33zz));
+			AV11cuando = StringUtil.Substring( AV27Reg, 1, AV33zz);
 			AV33zz = (short)(AV22iii+1);
 			AV32yy = (short)(AV23largo-AV22iii+1);
-			AV26que = StringUtil.Substring( AV27Reg, (int)(AV33zz), (int)(AV32yy));
+			AV26que = StringUtil.Substring( AV27Reg, AV33zz, AV32yy);
 			// The first line of a pass is remembered for the extra-hour repetition.
 			if ( AV25PrimeraLinea )
 			{
@@ -280,19 +276,18 @@ namespace GeneXus.Programs
 			{
 				// The RUC, padded to 12 digits, goes only into the logged text. The shell call
 				// receives the path alone.
-				AV10Comando = AV26que+" "+StringUtil.Str( (decimal)(AV12EmpresaRUC), 12, 0);
+				AV10Comando = AV26que+" "+StringUtil.Str( AV12EmpresaRUC, 12, 0);
 				AV13ErrorShell = (short)(GXUtil.Shell(AV26que, 1));
 				if ( StringUtil.StrCmp(StringUtil.Trim( new prcgetparm(context).executeUdp( "GENERAR_LOG")), "1") == 0 )
 				{
-					GXt_char2 = AV9archivo;
-					new prcgetparm(context ).execute(  "LOGS", out  GXt_char2) ;
-					AV9archivo = StringUtil.Trim( GXt_char2) + "LogTAREAS.txt";
+					new prcgetparm(context ).execute(  "LOGS", out  AV9archivo) ;
+					AV9archivo = StringUtil.Trim( AV9archivo) + "LogTAREAS.txt";
 					AV28ret = ((short)(context.FileIOInstance.dfwopen(AV9archivo, "", "", 1, "ANSI")));
 					AV31TextAux = context.localUtil.TToC( DateTimeUtil.Now( context), 10, 8, 0, 3, "/", ":", " ") + "- " + StringUtil.Trim( AV37Pgmdesc) + ": " + StringUtil.Chr( 9) + StringUtil.Trim( AV10Comando);
 					AV28ret = ((short)(context.FileIOInstance.dfwptxt(AV31TextAux, 0)));
 					AV28ret = ((short)(context.FileIOInstance.dfwnext()));
 					// A second log line records the value returned by the shell call.
-					AV31TextAux = context.localUtil.TToC( DateTimeUtil.Now( context), 10, 8, 0, 3, "/", ":", " ") + "- " + StringUtil.Trim( AV37Pgmdesc) + ": " + StringUtil.Chr( 9) + StringUtil.Str( (decimal)(AV13ErrorShell), 4, 0);
+					AV31TextAux = context.localUtil.TToC( DateTimeUtil.Now( context), 10, 8, 0, 3, "/", ":", " ") + "- " + StringUtil.Trim( AV37Pgmdesc) + ": " + StringUtil.Chr( 9) + StringUtil.Str( AV13ErrorShell, 4, 0);
 					AV28ret = ((short)(context.FileIOInstance.dfwptxt(AV31TextAux, 0)));
 					AV28ret = ((short)(context.FileIOInstance.dfwnext()));
 					AV28ret = ((short)(context.FileIOInstance.dfwclose()));
@@ -302,9 +297,8 @@ namespace GeneXus.Programs
 			{
 				if ( StringUtil.StrCmp(StringUtil.Trim( new prcgetparm(context).executeUdp( "GENERAR_LOG")), "1") == 0 )
 				{
-					GXt_char2 = AV9archivo;
-					new prcgetparm(context ).execute(  "LOGS", out  GXt_char2) ;
-					AV9archivo = StringUtil.Trim( GXt_char2) + "LogTAREAS.txt";
+					new prcgetparm(context ).execute(  "LOGS", out  AV9archivo) ;
+					AV9archivo = StringUtil.Trim( AV9archivo) + "LogTAREAS.txt";
 					AV28ret = ((short)(context.FileIOInstance.dfwopen(AV9archivo, "", "", 1, "ANSI")));
 					AV31TextAux = context.localUtil.TToC( DateTimeUtil.Now( context), 10, 8, 0, 3, "/", ":", " ") + "- " + StringUtil.Trim( AV37Pgmdesc) + ": " + StringUtil.Chr( 9) + " No existe archivo: " + AV26que;
 					AV28ret = ((short)(context.FileIOInstance.dfwptxt(AV31TextAux, 0)));
@@ -331,11 +325,10 @@ namespace GeneXus.Programs
 
 		public override void initialize( )
 		{
-			scmdbuf = "";
 			P008S2_A169EmpresaRUC = new long[1] ;
 			P008S2_A1EmpresaId = new long[1] ;
 			AV27Reg = "";
-			AV30SumoUnaHora = (DateTime)(DateTime.MinValue);
+			AV30SumoUnaHora = DateTime.MinValue;
 			AV26que = "";
 			AV16guardoQue = "";
 			AV9archivo = "";
@@ -353,7 +346,6 @@ namespace GeneXus.Programs
 			);
 			// This label prefixes every log line.
 			AV37Pgmdesc = "Procesador de Tareas";
-			AV37Pgmdesc = "Procesador de Tareas";
 			/* GeneXus formulas. */
 			context.Gx_err = 0;
 		}
@@ -363,7 +355,6 @@ namespace GeneXus.Programs
 		private short AV36GXLvl7 ;
 		private short AV20i ;
 		private short AV21ii ;
-		private short GXt_int1 ;
 		private short AV28ret ;
 		private short AV23largo ;
 		private short AV22iii ;
@@ -378,7 +369,6 @@ namespace GeneXus.Programs
 		private long A169EmpresaRUC ;
 		private long A1EmpresaId ;
 		private long AV8EmpresaId ;
-		private string scmdbuf ;
 		private string AV27Reg ;
 		private string AV37Pgmdesc ;
 		private string GXt_char2 ;
@@ -393,8 +383,6 @@ namespace GeneXus.Programs
 		private string AV11cuando ;
 		private string AV10Comando ;
 		private IGxDataStore dsDefault ;
-		private long aP0_EmpresaRUC ;
-		private string aP1_NombreArchivo ;
 		private short aP2_sigohastaHora ;
 		private IDataStoreProvider pr_default ;
 		private long[] P008S2_A169EmpresaRUC ;

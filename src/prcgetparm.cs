@@ -108,7 +108,7 @@ namespace GeneXus.Programs
 				AV12GXLvl1 = 1;
 				AV9ParametroValor = A163ParametroValor;
 				/* Exiting from a For First loop. */
-				if (true) break;
+				break;
 			}
 			// Closed on every path, including when no row matched.
 			pr_default.close(0);
@@ -136,7 +136,6 @@ namespace GeneXus.Programs
 
 		public override void initialize( )
 		{
-			scmdbuf = "";
 			P000G2_A162ParametroCode = new string[] {""} ;
 			P000G2_A163ParametroValor = new string[] {""} ;
 			A162ParametroCode = "";
@@ -153,7 +152,6 @@ namespace GeneXus.Programs
 		}
 
 		private short AV12GXLvl1 ;
-		private string scmdbuf ;
 		private string AV8parametroCode ;
 		private string AV9ParametroValor ;
 		private string A162ParametroCode ;
