@@ -137,8 +137,8 @@ namespace GeneXus.Programs
 		{
 			// The count includes this process itself, so a value above 1 means another copy is
 			// already running.
-			GXt_char2 = "aProcesadorTareas";
-			new verificasiestaenejecucion(context ).execute( ref  GXt_char2, out  AV15estacorriendo) ;
+			nombrePgm = "aProcesadorTareas";
+			new verificasiestaenejecucion(context ).execute( ref  nombrePgm, out  AV15estacorriendo) ;
 			if ( AV15estacorriendo > 1 )
 			{
 				GX_msglist.addItem("Esta corriendo ya en memoria");
@@ -147,19 +147,19 @@ namespace GeneXus.Programs
 			}
 			// Every matching row is read, so the last one wins. When no company has this RUC, the
 			// id falls back to 1.
-			AV36GXLvl7 = 0;
+			AV36encontro = 0;
 			/* Using cursor P008S2 */
 			pr_default.execute(0, new Object[] {AV12EmpresaRUC});
 			while ( (pr_default.getStatus(0) != 101) )
 			{
 				A169EmpresaRUC = P008S2_A169EmpresaRUC[0];
 				A1EmpresaId = P008S2_A1EmpresaId[0];
-				AV36GXLvl7 = 1;
+				AV36encontro = 1;
 				AV8EmpresaId = A1EmpresaId;
 				pr_default.readNext(0);
 			}
 			pr_default.close(0);
-			if ( AV36GXLvl7 == 0 )
+			if ( AV36encontro == 0 )
 			{
 				AV8EmpresaId = 1;
 			}
@@ -170,21 +170,21 @@ namespace GeneXus.Programs
 				// Reset on every pass, so the first line of each pass sets the remembered program
 				// and the one-hour deadline again.
 				AV25PrimeraLinea = true;
-				AV21ii = ((short)(context.FileIOInstance.dfropen(AV24NombreArchivo, 1024, ",", "\"", "")));
+				AV21retLectura = ((short)(context.FileIOInstance.dfropen(AV24NombreArchivo, 1024, ",", "\"", "")));
 				while ( context.FileIOInstance.dfrnext() == 0 )
 				{
 					// The whole line is read as one text of up to 250 characters, and its quotes
 					// are then removed. Each line has the form "when;what".
-					AV21ii = ((short)(context.FileIOInstance.dfrgtxt(out  AV27Reg, 250)));
+					AV21retLectura = ((short)(context.FileIOInstance.dfrgtxt(out  AV27Reg, 250)));
 					AV27Reg = StringUtil.StringReplace( AV27Reg, "\"", "");
-					S1146( ) ;
+					ProcesarLinea( ) ;
 					if (returnInSub) 
 					{
 						cleanup();
 						return  ;
 					}
 				}
-				AV21ii = ((short)(context.FileIOInstance.dfrclose()));
+				AV21retLectura = ((short)(context.FileIOInstance.dfrclose()));
 				// With flag 1, the first line's program is launched again and again after each
 				// pass until one hour after that line was read. For example, a line read at 10:00
 				// repeats until 11:00.
@@ -193,7 +193,7 @@ namespace GeneXus.Programs
 					while (DateTimeUtil.Now( context)<=AV30SumoUnaHora)
 					{
 						AV26que = AV16guardoQue;
-						S121( ) ;
+						EjecutarPrograma( ) ;
 						if (returnInSub) 
 						{
 							cleanup();
@@ -220,17 +220,17 @@ namespace GeneXus.Programs
 			cleanup();
 		}
 
-		protected void S1146( )
+		protected void ProcesarLinea( )
 		{
 			// The "when" part is the text before the first ';' and the "what" part is the rest.
 			// For example, "0800-1730;prog.exe" gives "0800-1730" and "prog.exe".
 			AV23largo = (short)(StringUtil.Len( AV27Reg));
-			AV22iii = (short)(StringUtil.StringSearch( AV27Reg, ";", 1));
-			AV33zz = (short)(AV22iii-1);
-			AV11cuando = StringUtil.Substring( AV27Reg, 1, AV33zz);
-			AV33zz = (short)(AV22iii+1);
-			AV32yy = (short)(AV23largo-AV22iii+1);
-			AV26que = StringUtil.Substring( AV27Reg, AV33zz, AV32yy);
+			AV22posSeparador = (short)(StringUtil.StringSearch( AV27Reg, ";", 1));
+			AV33posicion = (short)(AV22posSeparador-1);
+			AV11cuando = StringUtil.Substring( AV27Reg, 1, AV33posicion);
+			AV33posicion = (short)(AV22posSeparador+1);
+			AV32largoQue = (short)(AV23largo-AV22posSeparador+1);
+			AV26que = StringUtil.Substring( AV27Reg, AV33posicion, AV32largoQue);
 			// The first line of a pass is remembered for the extra-hour repetition.
 			if ( AV25PrimeraLinea )
 			{
@@ -241,7 +241,7 @@ namespace GeneXus.Programs
 			// "*" runs the program on every pass.
 			if ( StringUtil.StrCmp(AV11cuando, "*") == 0 )
 			{
-				S121( ) ;
+				EjecutarPrograma( ) ;
 				if (returnInSub) return;
 			}
 			else if ( StringUtil.StrCmp(AV11cuando, "D") == 0 )
@@ -261,13 +261,13 @@ namespace GeneXus.Programs
 				AV17horaactual = (short)(DateTimeUtil.Hour( DateTimeUtil.Now( context))*100+DateTimeUtil.Minute( DateTimeUtil.Now( context)));
 				if ( AV17horaactual >= AV19horaIni && AV17horaactual <= AV18HoraFin )
 				{
-					S121( ) ;
+					EjecutarPrograma( ) ;
 					if (returnInSub) return;
 				}
 			}
 		}
 
-		protected void S121( )
+		protected void EjecutarPrograma( )
 		{
 			GX_msglist.addItem(AV26que);
 			// Only existing files are launched. A missing path is logged when logging is on and is
@@ -336,7 +336,7 @@ namespace GeneXus.Programs
 			AV37Pgmdesc = "";
 			AV11cuando = "";
 			AV10Comando = "";
-			GXt_char2 = "";
+			nombrePgm = "";
 			pr_default = new DataStoreProvider(context, new aprocesadortareas__default(),
 				new Object[][ ] {
 					new Object[] {
@@ -352,14 +352,14 @@ namespace GeneXus.Programs
 
 		private short AV29sigohastaHora ;
 		private short AV15estacorriendo ;
-		private short AV36GXLvl7 ;
+		private short AV36encontro ;
 		private short AV20i ;
-		private short AV21ii ;
+		private short AV21retLectura ;
 		private short AV28ret ;
 		private short AV23largo ;
-		private short AV22iii ;
-		private short AV33zz ;
-		private short AV32yy ;
+		private short AV22posSeparador ;
+		private short AV33posicion ;
+		private short AV32largoQue ;
 		private short AV19horaIni ;
 		private short AV18HoraFin ;
 		private short AV17horaactual ;
@@ -371,7 +371,7 @@ namespace GeneXus.Programs
 		private long AV8EmpresaId ;
 		private string AV27Reg ;
 		private string AV37Pgmdesc ;
-		private string GXt_char2 ;
+		private string nombrePgm ;
 		private DateTime AV30SumoUnaHora ;
 		private bool AV25PrimeraLinea ;
 		private bool returnInSub ;

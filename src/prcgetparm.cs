@@ -97,7 +97,7 @@ namespace GeneXus.Programs
 		{
 			// Set to 1 once a row is read, so an absent code yields an empty string and not a
 			// leftover value.
-			AV12GXLvl1 = 0;
+			AV12encontro = 0;
 			/* Using cursor P000G2 */
 			pr_default.execute(0, new Object[] {AV8parametroCode});
 			// Status 101 marks that the cursor has no more rows.
@@ -105,14 +105,14 @@ namespace GeneXus.Programs
 			{
 				A162ParametroCode = P000G2_A162ParametroCode[0];
 				A163ParametroValor = P000G2_A163ParametroValor[0];
-				AV12GXLvl1 = 1;
+				AV12encontro = 1;
 				AV9ParametroValor = A163ParametroValor;
 				/* Exiting from a For First loop. */
 				break;
 			}
 			// Closed on every path, including when no row matched.
 			pr_default.close(0);
-			if ( AV12GXLvl1 == 0 )
+			if ( AV12encontro == 0 )
 			{
 				AV9ParametroValor = "" ;
 			}
@@ -151,7 +151,7 @@ namespace GeneXus.Programs
 			context.Gx_err = 0;
 		}
 
-		private short AV12GXLvl1 ;
+		private short AV12encontro ;
 		private string AV8parametroCode ;
 		private string AV9ParametroValor ;
 		private string A162ParametroCode ;
